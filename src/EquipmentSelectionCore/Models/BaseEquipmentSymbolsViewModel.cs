@@ -7,8 +7,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Autodesk.Revit.UI;
 using EquipmentSelectionCore.Infrastructure;
-using EquipmentSelectionCore.Infrastructure.Converters;
-using EquipmentSelectionCore.Infrastructure.Data;
 using EquipmentSelectionCore.Models.Common;
 using EquipmentSelectionCore.Services;
 using EquipmentSelectionCore.Services.Filter;
@@ -23,7 +21,6 @@ using RevitPluginCore.Models.Dto;
 using RevitPluginCore.Models.Enums;
 using RevitPluginCore.Models.Filters;
 using RevitPluginCore.Models.Requests;
-using RevitPluginCore.Models.UI;
 using RevitPluginCore.Services;
 using RevitPluginCore.Services.Http.Interfaces;
 using RevitPluginCore.Services.Revit;
@@ -739,11 +736,11 @@ namespace EquipmentSelectionCore.Models
             return _resolvedService.BuildCompleteConfiguration(
                 filterEquipmentParameters: FilterEquipmentParameters,
                 filterEngineParameters: FilterEngineParameters,
-                conformingEquipmentParameterOptions: _equipmentData.ConformingEquipmentParameterOptions,
+                conformingParameters: _equipmentData.ConformingEquipmentParameterOptions,
                 equipmentParameterOptions: _equipmentData.EquipmentParameterOptions,
-                equipmentsEnginesRules: _equipmentsEnginesRules,
-                symbol: SelectedSymbol,
-                engine: SelectedEngine,
+                rules: _equipmentsEnginesRules,
+                selectedSymbol: SelectedSymbol,
+                singleEngine: SelectedEngine,
                 equipmentData: _equipmentData,
                 compatibleService: _compatibleService
             );

@@ -60,6 +60,7 @@ namespace RevitPluginCore.ViewModels
                 {
                     SourceFopParameterGuid = mapping.SourceParameterFopGuid,
                     SourceParameterName = mapping.SourceParameterName,
+                    SourceParameterClassificator = mapping.SourceParameterClassificator,
                     TargetFopParameterGuid = mapping.TargetFopParameterGuid
                 };
                 this.Mappings.Add(mmm);

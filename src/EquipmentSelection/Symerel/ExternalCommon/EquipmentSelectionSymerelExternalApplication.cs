@@ -132,9 +132,8 @@ namespace EquipmentSelection.Symerel.ExternalCommon
         public Result OnShutdown(UIControlledApplication application)
         {
             Logger.Information("Revit closed, plugin shutting down");
-            // Log.CloseAndFlush acts on the static Log.Logger, not on Logger above, which is never
-            // assigned to it.
-            Log.CloseAndFlush();
+            // Disposing the logger flushes the async file sink.
+            (Logger as IDisposable)?.Dispose();
             return Result.Succeeded;
         }
 

@@ -3,7 +3,6 @@ using EquipmentSelectionCore.Models;
 using EquipmentSelectionCore.Services;
 using MoreLinq;
 using RevitPluginCore.Commands;
-using RevitPluginCore.Extensions;
 using RevitPluginCore.Infrastructure;
 using RevitPluginCore.Models;
 using RevitPluginCore.Models.Common;

@@ -103,7 +103,7 @@ namespace RevitPluginCore.Services.Revit
 
             // The key -1 flags that at least one requested symbol had no family and was left out
             // of the grouping; Add throws if a server family id is also -1.
-            if (symbolList.Any(a => a.Families == null)) hasOneSuccessLoad.Add(-1, new FamilyLoadResult(false));
+            if (symbolList.Any(a => a.Families == null)) hasOneSuccessLoad.Add(-1, new FamilyLoadResult(false, null));
 
             ProjectInfoDto projectInfo = ProjectInfoReader.GetAllProjectInformation(_projectDocument);
 
@@ -195,7 +195,7 @@ namespace RevitPluginCore.Services.Revit
                     // The entry is recorded as failed first and overwritten only after a
                     // successful load, so any early exit through continue or catch leaves a
                     // failure result. Add throws if the same key is already present.
-                    hasOneSuccessLoad.Add(familyId, new FamilyLoadResult(false));
+                    hasOneSuccessLoad.Add(familyId, new FamilyLoadResult(false, null));
 
                     // The download is run on a pool thread and blocked on so its continuations
                     // never try to resume on Revit's API thread, which is already blocked waiting

@@ -26,6 +26,7 @@ internal class DialogService : IDialogService
         if (_addonConfig.ClientOwner == "Symerel") window = new Views.Symerel.FamilyPickerWindow { DataContext = viewModel };
         if (_addonConfig.ClientOwner == "Callemex") window = new Views.Callemex.FamilyPickerWindow { DataContext = viewModel };
 
+        viewModel.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(viewModel.DialogResult) && window != null) window.DialogResult = viewModel.DialogResult; };
 
         var isConfirmedDialog = window?.ShowDialog();
         // ShowDialog returns a nullable bool, so a null window or a plain close both yield null;
