@@ -31,15 +31,6 @@ namespace Tests
     /// </summary>
     public class AddinTests
     {
-        private sealed class LogDouble : ILogService
-        {
-            public readonly List<(ErrorHandlingStrategy Strategy, LogEventLevel Level, string Message)> Entries = new();
-
-            public void Write(Exception ex = null, ErrorHandlingStrategy strategy = ErrorHandlingStrategy.ShowDialog,
-                LogEventLevel logLevel = LogEventLevel.Error, string customMessage = "")
-                => Entries.Add((strategy, logLevel, customMessage));
-        }
-
         /// <summary> Reaches the page's load-complete step, which the external event's callback calls. </summary>
         private sealed class SymbolsPage : EquipmentSymbolsPageViewModel
         {

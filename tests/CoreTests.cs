@@ -19,25 +19,6 @@ namespace Tests
 {
     public class CoreTests
     {
-        private sealed class LogDouble : ILogService
-        {
-            public readonly List<(ErrorHandlingStrategy Strategy, LogEventLevel Level, string Message)> Entries = new();
-
-            public void Write(Exception ex = null, ErrorHandlingStrategy strategy = ErrorHandlingStrategy.ShowDialog,
-                LogEventLevel logLevel = LogEventLevel.Error, string customMessage = "")
-                => Entries.Add((strategy, logLevel, customMessage));
-        }
-
-        private sealed class ConfigDouble : IAddonConfig
-        {
-            public string ServerAddress => "http://localhost/";
-            public string ClientName => "symerel";
-            public string ClientOwner => "Symerel";
-            public string ClientBaseFolder { get; } = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
-            public string PluginUserGuid => "user";
-            public string Version => "1.0.0";
-        }
-
         private static string CaptureConsole(Action action)
         {
             var original = Console.Out;

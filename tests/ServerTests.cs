@@ -41,27 +41,6 @@ namespace Tests
 
     public class ServerTests : IClassFixture<CatalogueServerFixture>, IDisposable
     {
-        private sealed class LogDouble : ILogService
-        {
-            public readonly List<(Exception Ex, LogEventLevel Level, string Message)> Entries = new();
-
-            public void Write(Exception ex = null, ErrorHandlingStrategy strategy = ErrorHandlingStrategy.ShowDialog,
-                LogEventLevel logLevel = LogEventLevel.Error, string customMessage = "")
-            {
-                lock (Entries) Entries.Add((ex, logLevel, customMessage));
-            }
-        }
-
-        private sealed class ConfigDouble(string url) : IAddonConfig
-        {
-            public string ServerAddress => url;
-            public string ClientName => "symerel";
-            public string ClientOwner => "Symerel";
-            public string ClientBaseFolder { get; } = Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid().ToString("N"));
-            public string PluginUserGuid => "user";
-            public string Version => "1.0.0.0";
-        }
-
         private readonly LogDouble _log = new();
         private readonly ConfigDouble _config;
         private readonly HttpProvider _http;
