@@ -172,8 +172,7 @@ internal class Catalogue
 
     private static readonly Dictionary<string, string> FopDataTypes = new()
     {
-        ["String.Text"] = "TEXT", ["Length"] = "LENGTH", ["Number"] = "NUMBER", ["Int.Integer"] = "INTEGER", ["Mass"] = "MASS",
-        ["ElectricalPower"] = "ELECTRICAL_POWER",
+        ["String.Text"] = "TEXT", ["Length"] = "LENGTH", ["ElectricalPower"] = "ELECTRICAL_POWER",
     };
 
     /// <summary>Revit's shared-parameter text file with every catalogue parameter that has a FOP GUID.</summary>

@@ -9,9 +9,6 @@ namespace CatalogueServer;
 
 public static class CatalogueServerApp
 {
-    /// <summary>Statistics posts, kept in memory.</summary>
-    public static readonly List<string> Statistics = new();
-
     // A 1x1 transparent PNG: every catalogue image is a blank placeholder.
     private static readonly byte[] BlankPng = Convert.FromBase64String(
         "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
@@ -95,9 +92,7 @@ public static class CatalogueServerApp
 
     private static IResult Record(string kind, JsonObject body)
     {
-        string line = $"{kind}: {body.ToJsonString(Readable)}";
-        lock (Statistics) Statistics.Add(line);
-        Console.WriteLine(line);
+        Console.WriteLine($"{kind}: {body.ToJsonString(Readable)}");
         return Results.Ok();
     }
 }

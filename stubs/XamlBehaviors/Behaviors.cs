@@ -20,12 +20,6 @@ namespace Microsoft.Xaml.Behaviors
             OnAttached();
         }
 
-        internal void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
-
         protected virtual void OnAttached() { }
         protected virtual void OnDetaching() { }
 
@@ -37,7 +31,7 @@ namespace Microsoft.Xaml.Behaviors
         public new T AssociatedObject => (T)base.AssociatedObject;
     }
 
-    /// <summary> The behaviors of one element: each is attached when added and detached when removed. </summary>
+    /// <summary> The behaviors of one element: each is attached when added. </summary>
     public sealed class BehaviorCollection : FreezableCollection<Behavior>
     {
         private DependencyObject _owner;
@@ -58,8 +52,6 @@ namespace Microsoft.Xaml.Behaviors
         {
             if (_owner == null)
                 return;
-            foreach (Behavior behavior in e.OldItems ?? Array.Empty<Behavior>())
-                behavior.Detach();
             foreach (Behavior behavior in e.NewItems ?? Array.Empty<Behavior>())
                 behavior.Attach(_owner);
         }

@@ -12,7 +12,7 @@ namespace Autodesk.Revit.ApplicationServices
     {
         private readonly List<Document> _documents = new List<Document>();
 
-        public string VersionNumber { get; set; } = "2023";
+        public string VersionNumber { get; } = "2023";
         public string SharedParametersFilename { get; set; } = string.Empty;
         public DocumentSet Documents => new DocumentSet(_documents);
 

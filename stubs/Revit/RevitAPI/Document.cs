@@ -9,20 +9,11 @@ using Autodesk.Revit.ApplicationServices;
 
 namespace Autodesk.Revit.DB
 {
-    public class ElementId : IEquatable<ElementId>
+    public class ElementId
     {
-        public static readonly ElementId InvalidElementId = new ElementId(-1);
-
         public ElementId(int id) { IntegerValue = id; }
 
         public int IntegerValue { get; }
-
-        public bool Equals(ElementId other) => other is not null && other.IntegerValue == IntegerValue;
-        public override bool Equals(object obj) => Equals(obj as ElementId);
-        public override int GetHashCode() => IntegerValue;
-        public override string ToString() => IntegerValue.ToString();
-        public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
-        public static bool operator !=(ElementId a, ElementId b) => !(a == b);
     }
 
     public class Element : IDisposable
@@ -49,24 +40,12 @@ namespace Autodesk.Revit.DB
         internal object Value { get; }
 
         public Definition Definition { get; }
-        public StorageType StorageType => SpecTypeId.StorageOf(Definition.GetDataType());
-        public bool HasValue => Value != null;
         public string AsString() => Value as string;
         public double AsDouble() => Value as double? ?? 0;
         public int AsInteger() => Value as int? ?? 0;
-        public ElementId AsElementId() => Value as ElementId ?? ElementId.InvalidElementId;
     }
 
-    public class Material : Element
-    {
-        public static ElementId Create(Document document, string name)
-        {
-            document.CheckModifiable();
-            if (string.IsNullOrEmpty(name) || document.Elements.OfType<Material>().Any(m => m.Name == name))
-                throw new Exceptions.ArgumentException($"The material name \"{name}\" is empty or already in use.");
-            return document.Add(new Material { Name = name }).Id;
-        }
-    }
+    public class Material : Element { }
 
     /// <summary> The project's information; Name is the project name. </summary>
     public class ProjectInfo : Element
@@ -111,12 +90,11 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public enum FamilySource { Family, Project }
+    public enum FamilySource { Family }
 
     public interface IFamilyLoadOptions
     {
         bool OnFamilyFound(bool familyInUse, out bool overwriteParameterValues);
-        bool OnSharedFamilyFound(Family sharedFamily, bool familyInUse, out FamilySource source, out bool overwriteParameterValues);
     }
 
     /// <summary>
@@ -142,22 +120,14 @@ namespace Autodesk.Revit.DB
         internal List<Element> Elements { get; private set; } = new List<Element>();
         internal Transaction OpenTransaction { get; set; }
         internal int OpenGroups { get; set; }
-        internal List<FailureMessage> PostedFailures { get; } = new List<FailureMessage>();
 
         public string Title => Path.GetFileNameWithoutExtension(PathName);
-        public string PathName { get; private set; }
+        public string PathName { get; }
         public bool IsFamilyDocument { get; }
         public FamilyManager FamilyManager { get; }
         public ProjectInfo ProjectInformation { get; }
 
         public void Regenerate() => CheckModifiable();
-
-        /// <summary> Posts a failure to the open transaction; its commit hands it to the failures preprocessor. </summary>
-        public void PostFailure(FailureMessage failure)
-        {
-            CheckModifiable();
-            PostedFailures.Add(failure);
-        }
 
         /// <summary> Saves a family document to its file; the previous file is kept as a backup "name.0001.rfa". </summary>
         public void Save()
@@ -175,23 +145,16 @@ namespace Autodesk.Revit.DB
             Write(PathName);
         }
 
-        public void SaveAs(string filepath)
-        {
-            Write(filepath);
-            PathName = filepath;
-        }
-
+        /// <summary> Closes without saving: the add-in saves a family itself before it closes it. </summary>
         public bool Close(bool saveModified)
         {
-            if (saveModified && IsFamilyDocument && PathName.Length > 0)
-                Save();
             _application.CloseDocument(this);
             return true;
         }
 
         /// <summary>
         /// Loads a saved family file: the family and one FamilySymbol per type with the type parameters' values. A family
-        /// of the same name is replaced when the options allow it; its values stay unless they say to overwrite them.
+        /// of the same name is replaced, values included, when the options allow it.
         /// </summary>
         public bool LoadFamily(string filename, IFamilyLoadOptions familyLoadOptions, out Family family)
         {
@@ -200,24 +163,20 @@ namespace Autodesk.Revit.DB
             string name = Path.GetFileNameWithoutExtension(filename);
             family = null;
             var old = Elements.OfType<Family>().FirstOrDefault(f => f.Name == name);
-            bool overwrite = true;
-            if (old != null && !familyLoadOptions.OnFamilyFound(false, out overwrite))
+            if (old != null && !familyLoadOptions.OnFamilyFound(false, out _))
                 return false;
-            var oldSymbols = Elements.OfType<FamilySymbol>().Where(s => s.Family == old).ToList();
-            Elements.RemoveAll(e => e == old || oldSymbols.Contains(e));
+            Elements.RemoveAll(e => e == old || e is FamilySymbol s && s.Family == old);
 
             family = Add(new Family { Name = name });
             foreach (var type in file.Types)
             {
                 var symbol = Add(new FamilySymbol { Name = type.Name, Family = family });
-                var kept = overwrite ? null : oldSymbols.FirstOrDefault(s => s.Name == type.Name);
                 foreach (var entry in file.Parameters.Where(p => !p.Instance))
                 {
                     var definition = new InternalDefinition(entry.Name, new ForgeTypeId(entry.Spec ?? ""), new ForgeTypeId(entry.Group ?? ""));
-                    object value = kept != null ? kept.LookupParameter(entry.Name)?.Value
-                        : type.Values != null && type.Values.TryGetValue(entry.Name, out string text)
-                            ? FamilyFile.FromText(this, text, SpecTypeId.StorageOf(definition.GetDataType()), true)
-                            : null;
+                    object value = type.Values != null && type.Values.TryGetValue(entry.Name, out string text)
+                        ? FamilyFile.FromText(text, SpecTypeId.StorageOf(definition.GetDataType()))
+                        : null;
                     symbol.ParameterList.Add(new Parameter(definition, value));
                 }
             }
@@ -228,8 +187,6 @@ namespace Autodesk.Revit.DB
         {
             var file = FamilyFile.Read(pathName);
             var document = new Document(application, pathName, true);
-            foreach (string material in file.Materials)
-                document.Add(new Material { Name = material });
             document.FamilyManager.Load(file);
             return document;
         }

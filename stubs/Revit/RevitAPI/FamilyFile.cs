@@ -2,27 +2,24 @@
 //
 // A family file (named *.rfa as Revit's) is UTF-8 JSON. The family's name is the file name without extension.
 // {
-//   "materials": ["Сталь"],
 //   "parameters": [
-//     { "name": "Расход воздуха", "spec": "autodesk.spec.aec.hvac:airFlow-2.0.0",
-//       "group": "autodesk.parameter.group:mechanicalAirflow-1.0.0", "instance": false,
-//       "guid": "6f1c2b1e-0d4a-4e55-9a57-3e3a8f0b9c11", "formula": "Расход * 2" },
-//     { "name": "Материал", "spec": "autodesk.spec:spec.reference.material-1.0.0", "group": "", "instance": false }
+//     { "name": "Длина", "spec": "autodesk.spec.aec:length-2.0.0",
+//       "group": "autodesk.parameter.group:general-1.0.0", "instance": false,
+//       "guid": "6f1c2b1e-0d4a-4e55-9a57-3e3a8f0b9c11", "formula": "Ширина * 2" },
+//     { "name": "Исполнение", "spec": "autodesk.spec:spec.string-2.0.0", "group": "", "instance": false }
 //   ],
-//   "types": [ { "name": "Тип 1", "values": { "Расход воздуха": "0.35", "Материал": "Сталь" } } ],
+//   "types": [ { "name": "Тип 1", "values": { "Длина": "0.82", "Исполнение": "Н" } } ],
 //   "currentType": "Тип 1"
 // }
-// - "materials": names of the family document's materials (optional).
 // - "parameters": "spec" is an id of SpecTypeId (Units.cs), "group" an id of a parameter group ("" is "Other"),
 //   "guid" only for shared parameters, "formula" optional (kept as text, not evaluated).
-// - "types": values as text by parameter name: text as is; numbers in Revit's internal units (feet, radians,
-//   kilograms, ...) with a '.' decimal point; integers and Yes/No (0/1) as integers; a material by its name.
+// - "types": values as text by parameter name: text as is; numbers in Revit's internal units (feet, kilograms,
+//   ...) with a '.' decimal point; integers as integers.
 //   A parameter without a value in a type is left out. "currentType" is optional (default: the first type).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 
@@ -34,10 +31,9 @@ namespace Autodesk.Revit.DB
         private static readonly DataContractJsonSerializer Serializer = new DataContractJsonSerializer(
             typeof(FamilyFile), new DataContractJsonSerializerSettings { UseSimpleDictionaryFormat = true });
 
-        [DataMember(Name = "materials", Order = 0)] public List<string> Materials;
-        [DataMember(Name = "parameters", Order = 1)] public List<ParameterEntry> Parameters;
-        [DataMember(Name = "types", Order = 2)] public List<TypeEntry> Types;
-        [DataMember(Name = "currentType", Order = 3, EmitDefaultValue = false)] public string CurrentType;
+        [DataMember(Name = "parameters", Order = 0)] public List<ParameterEntry> Parameters;
+        [DataMember(Name = "types", Order = 1)] public List<TypeEntry> Types;
+        [DataMember(Name = "currentType", Order = 2, EmitDefaultValue = false)] public string CurrentType;
 
         [DataContract]
         internal class ParameterEntry
@@ -61,7 +57,6 @@ namespace Autodesk.Revit.DB
         {
             using var stream = File.OpenRead(path);
             var file = (FamilyFile)Serializer.ReadObject(stream);
-            file.Materials ??= new List<string>();
             file.Parameters ??= new List<ParameterEntry>();
             file.Types ??= new List<TypeEntry>();
             return file;
@@ -73,20 +68,14 @@ namespace Autodesk.Revit.DB
             Serializer.WriteObject(stream, this);
         }
 
-        internal static string ToText(Document document, object value) => value switch
-        {
-            double number => number.ToString("R", CultureInfo.InvariantCulture),
-            ElementId id => document.Elements.FirstOrDefault(e => e.Id == id)?.Name ?? string.Empty,
-            _ => Convert.ToString(value, CultureInfo.InvariantCulture),
-        };
+        internal static string ToText(object value) => value is double number
+            ? number.ToString("R", CultureInfo.InvariantCulture)
+            : Convert.ToString(value, CultureInfo.InvariantCulture);
 
-        /// <summary> A material is looked up by name in the document, and created there if asked. </summary>
-        internal static object FromText(Document document, string text, StorageType storageType, bool createMaterial) => storageType switch
+        internal static object FromText(string text, StorageType storageType) => storageType switch
         {
             StorageType.Double => double.Parse(text, CultureInfo.InvariantCulture),
             StorageType.Integer => int.Parse(text, CultureInfo.InvariantCulture),
-            StorageType.ElementId => document.Elements.OfType<Material>().FirstOrDefault(m => m.Name == text)?.Id
-                ?? (createMaterial ? document.Add(new Material { Name = text }).Id : ElementId.InvalidElementId),
             _ => text,
         };
     }

@@ -62,12 +62,6 @@ namespace Autodesk.Revit.DB
         internal Dictionary<FamilyParameter, object> Values { get; } = new Dictionary<FamilyParameter, object>();
 
         public string Name { get; }
-        public string AsString(FamilyParameter parameter) => Value(parameter) as string;
-        public double? AsDouble(FamilyParameter parameter) => Value(parameter) as double?;
-        public int? AsInteger(FamilyParameter parameter) => Value(parameter) as int?;
-        public ElementId AsElementId(FamilyParameter parameter) => Value(parameter) as ElementId;
-
-        private object Value(FamilyParameter parameter) => Values.TryGetValue(parameter, out object value) ? value : null;
     }
 
     public class FamilyTypeSet : ReadOnlyCollection<FamilyType>
@@ -221,7 +215,6 @@ namespace Autodesk.Revit.DB
         /// <summary> The family's state in the file format (see FamilyFile.cs). </summary>
         internal FamilyFile ToFile() => new FamilyFile
         {
-            Materials = _document.Elements.OfType<Material>().Select(m => m.Name).ToList(),
             Parameters = _parameters.Select(p => new FamilyFile.ParameterEntry
             {
                 Name = p.Definition.Name,
@@ -234,12 +227,12 @@ namespace Autodesk.Revit.DB
             Types = _types.Select(t => new FamilyFile.TypeEntry
             {
                 Name = t.Name,
-                Values = t.Values.ToDictionary(v => v.Key.Definition.Name, v => FamilyFile.ToText(_document, v.Value)),
+                Values = t.Values.ToDictionary(v => v.Key.Definition.Name, v => FamilyFile.ToText(v.Value)),
             }).ToList(),
             CurrentType = _currentType?.Name,
         };
 
-        /// <summary> Replaces the family's state by that of a file; materials must already be in the document. </summary>
+        /// <summary> Replaces the family's state by that of a file. </summary>
         internal void Load(FamilyFile file)
         {
             _parameters.Clear();
@@ -257,7 +250,7 @@ namespace Autodesk.Revit.DB
                 {
                     var parameter = get_Parameter(value.Key)
                         ?? throw new Exceptions.InvalidOperationException($"The type \"{entry.Name}\" has a value of an unknown parameter \"{value.Key}\".");
-                    type.Values[parameter] = FamilyFile.FromText(_document, value.Value, parameter.StorageType, false);
+                    type.Values[parameter] = FamilyFile.FromText(value.Value, parameter.StorageType);
                 }
                 _types.Add(type);
             }

@@ -34,14 +34,12 @@ namespace Autodesk.Revit.Exceptions
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual, ReadOnly }
+    public enum TransactionMode { Manual }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
     public class TransactionAttribute : System.Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }
 

@@ -20,11 +20,8 @@ namespace Autodesk.Revit.DB
 
     public class DefinitionGroup
     {
-        internal DefinitionGroup(string name) { Name = name; }
-
         internal List<Definition> DefinitionList { get; } = new List<Definition>();
 
-        public string Name { get; }
         public IReadOnlyList<Definition> Definitions => DefinitionList;
     }
 
@@ -38,30 +35,16 @@ namespace Autodesk.Revit.DB
         private static readonly Dictionary<string, ForgeTypeId> DataTypes = new Dictionary<string, ForgeTypeId>
         {
             ["TEXT"] = SpecTypeId.String.Text,
-            ["INTEGER"] = SpecTypeId.Int.Integer,
-            ["YESNO"] = SpecTypeId.Boolean.YesNo,
-            ["MATERIAL"] = SpecTypeId.Reference.Material,
-            ["NUMBER"] = SpecTypeId.Number,
             ["LENGTH"] = SpecTypeId.Length,
-            ["AREA"] = SpecTypeId.Area,
-            ["VOLUME"] = SpecTypeId.Volume,
-            ["ANGLE"] = SpecTypeId.Angle,
             ["MASS"] = SpecTypeId.Mass,
-            ["HVAC_AIR_FLOW"] = SpecTypeId.AirFlow,
-            ["HVAC_PRESSURE"] = SpecTypeId.HvacPressure,
             ["ELECTRICAL_POWER"] = SpecTypeId.ElectricalPower,
-            ["ELECTRICAL_POTENTIAL"] = SpecTypeId.ElectricalPotential,
-            ["ELECTRICAL_CURRENT"] = SpecTypeId.Current,
-            ["ELECTRICAL_FREQUENCY"] = SpecTypeId.ElectricalFrequency,
         };
 
-        private DefinitionFile(string filename, List<DefinitionGroup> groups)
+        private DefinitionFile(List<DefinitionGroup> groups)
         {
-            Filename = filename;
             Groups = groups;
         }
 
-        public string Filename { get; }
         public IReadOnlyList<DefinitionGroup> Groups { get; }
 
         internal static DefinitionFile Read(string filename)
@@ -81,7 +64,7 @@ namespace Autodesk.Revit.DB
                     string[] head = columns[cells[0]];
                     string Cell(string name) => Array.IndexOf(head, name) is int i && i >= 0 && i < cells.Length ? cells[i] : string.Empty;
                     if (cells[0] == "GROUP")
-                        groups.Add(Cell("ID"), new DefinitionGroup(Cell("NAME")));
+                        groups.Add(Cell("ID"), new DefinitionGroup());
                     else if (cells[0] == "PARAM")
                         groups[Cell("GROUP")].DefinitionList.Add(new ExternalDefinition(Cell("NAME"), DataTypes[Cell("DATATYPE")], Guid.Parse(Cell("GUID"))));
                 }
@@ -90,7 +73,7 @@ namespace Autodesk.Revit.DB
             {
                 throw new Exceptions.InternalException("Error in readParamDatabase");
             }
-            return new DefinitionFile(filename, groups.Values.ToList());
+            return new DefinitionFile(groups.Values.ToList());
         }
     }
 }

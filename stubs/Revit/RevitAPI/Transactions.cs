@@ -5,66 +5,55 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 
-    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+    public enum FailureSeverity { Warning, Error, DocumentCorruption }
 
-    public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack }
 
     public interface IFailuresPreprocessor
     {
         FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor);
     }
 
-    /// <summary> A failure posted to a document. The severity and text come straight from the host (stand-in form). </summary>
-    public class FailureMessage
-    {
-        public FailureMessage(FailureSeverity severity, string descriptionText)
-        {
-            Severity = severity;
-            DescriptionText = descriptionText;
-        }
-
-        internal FailureSeverity Severity { get; }
-        internal string DescriptionText { get; }
-    }
-
     public class FailureMessageAccessor
     {
-        internal FailureMessageAccessor(FailureMessage message) { Message = message; }
+        private readonly FailureSeverity _severity;
+        private readonly string _descriptionText;
 
-        internal FailureMessage Message { get; }
+        internal FailureMessageAccessor(FailureSeverity severity, string descriptionText)
+        {
+            _severity = severity;
+            _descriptionText = descriptionText;
+        }
 
-        public FailureSeverity GetSeverity() => Message.Severity;
-        public string GetDescriptionText() => Message.DescriptionText;
+        public FailureSeverity GetSeverity() => _severity;
+        public string GetDescriptionText() => _descriptionText;
     }
 
+    /// <summary> The failures of a committing transaction; the stand-in's documents post none, so none reach a preprocessor. </summary>
     public class FailuresAccessor
     {
-        private readonly List<FailureMessage> _failures;
+        private readonly List<FailureMessageAccessor> _failures;
 
-        internal FailuresAccessor(List<FailureMessage> failures) { _failures = failures; }
+        internal FailuresAccessor(List<FailureMessageAccessor> failures) { _failures = failures; }
 
-        public IList<FailureMessageAccessor> GetFailureMessages() =>
-            _failures.Select(f => new FailureMessageAccessor(f)).ToList();
+        public IList<FailureMessageAccessor> GetFailureMessages() => _failures.ToList();
 
         public void DeleteWarning(FailureMessageAccessor failure)
         {
             if (failure.GetSeverity() != FailureSeverity.Warning)
                 throw new Exceptions.ArgumentException("The failure is not a warning.");
-            _failures.Remove(failure.Message);
+            _failures.Remove(failure);
         }
     }
 
+    /// <summary> Nothing posts failures in the stand-in, so the options are taken and not used. </summary>
     public class FailureHandlingOptions
     {
         internal FailureHandlingOptions() { }
 
-        internal IFailuresPreprocessor Preprocessor { get; private set; }
-
-        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; return this; }
-
-        /// <summary> Mini warnings and clearing after roll-back concern Revit's UI only. </summary>
+        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) => this;
         public FailureHandlingOptions SetDelayedMiniWarnings(bool value) => this;
         public FailureHandlingOptions SetClearAfterRollback(bool value) => this;
     }
@@ -88,39 +77,23 @@ namespace Autodesk.Revit.DB
                 throw new Exceptions.InvalidOperationException("Starting a new transaction is not permitted: another transaction is already started.");
             _snapshot = _document.TakeSnapshot();
             _document.OpenTransaction = this;
-            _document.PostedFailures.Clear();
             return _status = TransactionStatus.Started;
         }
 
         public FailureHandlingOptions GetFailureHandlingOptions() => _options;
 
-        /// <summary>
-        /// Posted failures go to the preprocessor; the transaction rolls back when it asks so or when
-        /// errors remain (nobody would resolve them); remaining warnings are printed as Revit shows them.
-        /// </summary>
         public TransactionStatus Commit(FailureHandlingOptions options)
         {
             if (_status != TransactionStatus.Started)
                 throw new Exceptions.InvalidOperationException("The transaction has not been started.");
-            var failures = _document.PostedFailures;
-            bool rollBack = failures.Count > 0 && options.Preprocessor != null
-                && options.Preprocessor.PreprocessFailures(new FailuresAccessor(failures)) == FailureProcessingResult.ProceedWithRollBack;
-            rollBack |= failures.Any(f => f.Severity > FailureSeverity.Warning);
-            foreach (var warning in failures.Where(f => f.Severity == FailureSeverity.Warning))
-                Console.WriteLine($"[Revit] Предупреждение: {warning.DescriptionText}");
-            failures.Clear();
             _document.OpenTransaction = null;
-            if (!rollBack)
-                return _status = TransactionStatus.Committed;
-            _document.Restore(_snapshot);
-            return _status = TransactionStatus.RolledBack;
+            return _status = TransactionStatus.Committed;
         }
 
         public void Dispose()
         {
             if (_status != TransactionStatus.Started)
                 return;
-            _document.PostedFailures.Clear();
             _document.OpenTransaction = null;
             _document.Restore(_snapshot);
             _status = TransactionStatus.RolledBack;

@@ -1,5 +1,4 @@
 // Stand-in for the Revit API (host program, not rebuilt): type ids of specs, groups and units, unit conversion and labels.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -10,7 +9,7 @@ namespace Autodesk.Revit.DB
     public enum StorageType { None, Integer, Double, String, ElementId }
 
     /// <summary> Identifier of a spec, unit or parameter group, e.g. "autodesk.unit.unit:millimeters-1.0.1". </summary>
-    public class ForgeTypeId : IEquatable<ForgeTypeId>
+    public class ForgeTypeId
     {
         public ForgeTypeId() : this(string.Empty) { }
 
@@ -23,15 +22,6 @@ namespace Autodesk.Revit.DB
 
         /// <summary> The id without its version suffix: lookups here ignore the version. </summary>
         internal string Key => Regex.Replace(TypeId, @"-\d+(\.\d+)*$", string.Empty);
-
-        public bool Empty() => TypeId.Length == 0;
-
-        public bool Equals(ForgeTypeId other) => other is not null && other.TypeId == TypeId;
-        public override bool Equals(object obj) => Equals(obj as ForgeTypeId);
-        public override int GetHashCode() => TypeId.GetHashCode();
-        public override string ToString() => TypeId;
-        public static bool operator ==(ForgeTypeId a, ForgeTypeId b) => a is null ? b is null : a.Equals(b);
-        public static bool operator !=(ForgeTypeId a, ForgeTypeId b) => !(a == b);
     }
 
     /// <summary>
@@ -40,17 +30,8 @@ namespace Autodesk.Revit.DB
     public static class SpecTypeId
     {
         public static ForgeTypeId Length => new("autodesk.spec.aec:length-2.0.0");
-        public static ForgeTypeId Area => new("autodesk.spec.aec:area-2.0.0");
-        public static ForgeTypeId Volume => new("autodesk.spec.aec:volume-2.0.0");
-        public static ForgeTypeId Angle => new("autodesk.spec.aec:angle-2.0.0");
-        public static ForgeTypeId Number => new("autodesk.spec.aec:number-2.0.0");
         public static ForgeTypeId Mass => new("autodesk.spec.aec.structural:mass-2.0.0");
-        public static ForgeTypeId AirFlow => new("autodesk.spec.aec.hvac:airFlow-2.0.0");
-        public static ForgeTypeId HvacPressure => new("autodesk.spec.aec.hvac:pressure-2.0.0");
         public static ForgeTypeId ElectricalPower => new("autodesk.spec.aec.electrical:electricalPower-2.0.0");
-        public static ForgeTypeId ElectricalPotential => new("autodesk.spec.aec.electrical:electricalPotential-2.0.0");
-        public static ForgeTypeId Current => new("autodesk.spec.aec.electrical:current-2.0.0");
-        public static ForgeTypeId ElectricalFrequency => new("autodesk.spec.aec.electrical:electricalFrequency-2.0.0");
 
         public static class String
         {
@@ -60,16 +41,6 @@ namespace Autodesk.Revit.DB
         public static class Int
         {
             public static ForgeTypeId Integer => new("autodesk.spec:spec.int64-2.0.0");
-        }
-
-        public static class Boolean
-        {
-            public static ForgeTypeId YesNo => new("autodesk.spec:spec.bool-1.0.0");
-        }
-
-        public static class Reference
-        {
-            public static ForgeTypeId Material => new("autodesk.spec:spec.reference.material-1.0.0");
         }
 
         /// <summary> Every spec above by its version-free id. </summary>
@@ -83,8 +54,7 @@ namespace Autodesk.Revit.DB
 
         internal static StorageType StorageOf(ForgeTypeId spec) =>
             spec.Key == String.Text.Key ? StorageType.String
-            : spec.Key == Int.Integer.Key || spec.Key == Boolean.YesNo.Key ? StorageType.Integer
-            : spec.Key == Reference.Material.Key ? StorageType.ElementId
+            : spec.Key == Int.Integer.Key ? StorageType.Integer
             : StorageType.Double;
     }
 
@@ -98,49 +68,21 @@ namespace Autodesk.Revit.DB
         {
             [""] = "Прочее",
             ["autodesk.parameter.group:general"] = "Общие",
-            ["autodesk.parameter.group:data"] = "Данные",
-            ["autodesk.parameter.group:text"] = "Текст",
             ["autodesk.parameter.group:identityData"] = "Идентификация",
-            ["autodesk.parameter.group:geometry"] = "Размеры",
-            ["autodesk.parameter.group:constraints"] = "Зависимости",
-            ["autodesk.parameter.group:materials"] = "Материалы и отделка",
-            ["autodesk.parameter.group:mechanical"] = "Механизмы",
-            ["autodesk.parameter.group:mechanicalAirflow"] = "Механизмы - расход",
-            ["autodesk.parameter.group:electrical"] = "Электросети",
-            ["autodesk.parameter.group:electricalLoads"] = "Электросети - нагрузки",
-            ["autodesk.parameter.group:plumbing"] = "Сантехника",
         };
     }
 
     public static class UnitUtils
     {
         /// <summary>
-        /// Internal units (feet, radians, kilograms, seconds, amperes) per one given unit, by version-free unit id
+        /// Internal units (feet, kilograms, seconds) per one given unit, by version-free unit id
         /// "autodesk.unit.unit:NAME".
         /// </summary>
         private static readonly Dictionary<string, double> Factors = new Dictionary<string, double>
         {
             ["millimeters"] = 1 / 304.8,
-            ["centimeters"] = 1 / 30.48,
-            ["meters"] = 1 / 0.3048,
-            ["feet"] = 1,
-            ["inches"] = 1 / 12.0,
-            ["squareMeters"] = 1 / 0.09290304,
-            ["cubicMeters"] = 1 / 0.028316846592,
-            ["liters"] = 0.001 / 0.028316846592,
-            ["degrees"] = Math.PI / 180,
             ["kilograms"] = 1,
-            ["watts"] = 1 / 0.09290304,
             ["kilowatts"] = 1000 / 0.09290304,
-            ["volts"] = 1 / 0.09290304,
-            ["amperes"] = 1,
-            ["hertz"] = 1,
-            ["pascals"] = 0.3048,
-            ["kilopascals"] = 304.8,
-            ["cubicMetersPerSecond"] = 1 / 0.028316846592,
-            ["cubicMetersPerHour"] = 1 / 0.028316846592 / 3600,
-            ["litersPerSecond"] = 0.001 / 0.028316846592,
-            ["general"] = 1,
         }.ToDictionary(kv => "autodesk.unit.unit:" + kv.Key, kv => kv.Value);
 
         public static double ConvertToInternalUnits(double value, ForgeTypeId unitTypeId)

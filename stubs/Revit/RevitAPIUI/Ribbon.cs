@@ -53,7 +53,7 @@ namespace Autodesk.Revit.UI
         public RibbonItem AddItem(RibbonItemData itemData)
         {
             var data = (PushButtonData)itemData;
-            var button = new PushButton(data.Name, data.Text, data.AssemblyName, data.ClassName);
+            var button = new PushButton(data.Text, data.AssemblyName, data.ClassName);
             _items.Add(button);
             return button;
         }
@@ -64,45 +64,41 @@ namespace Autodesk.Revit.UI
 
     public abstract class RibbonItemData
     {
-        protected RibbonItemData(string name, string text)
+        protected RibbonItemData(string text)
         {
-            Name = name;
             Text = text;
         }
 
-        public string Name { get; }
-        public string Text { get; set; }
+        public string Text { get; }
     }
 
     public class PushButtonData : RibbonItemData
     {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(text)
         {
             AssemblyName = assemblyName;
             ClassName = className;
         }
 
-        public string AssemblyName { get; set; }
-        public string ClassName { get; set; }
+        public string AssemblyName { get; }
+        public string ClassName { get; }
         public ImageSource LargeImage { get; set; }
     }
 
     public abstract class RibbonItem
     {
-        protected RibbonItem(string name, string itemText)
+        protected RibbonItem(string itemText)
         {
-            Name = name;
             ItemText = itemText;
         }
 
-        public string Name { get; }
         public string ItemText { get; }
     }
 
     /// <summary> A button that runs the external command ClassName from AssemblyName. </summary>
     public class PushButton : RibbonItem
     {
-        internal PushButton(string name, string itemText, string assemblyName, string className) : base(name, itemText)
+        internal PushButton(string itemText, string assemblyName, string className) : base(itemText)
         {
             AssemblyName = assemblyName;
             ClassName = className;

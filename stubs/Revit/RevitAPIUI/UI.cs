@@ -7,7 +7,7 @@ using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
-    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+    public enum Result { Failed = -1, Succeeded = 0 }
 
     public interface IExternalApplication
     {
@@ -72,10 +72,7 @@ namespace Autodesk.Revit.UI
     public interface IExternalEventHandler
     {
         void Execute(UIApplication app);
-        string GetName();
     }
-
-    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
 
     /// <summary> Revit runs a raised event when it is idle; the stand-in runs it at once with the current UIApplication. </summary>
     public class ExternalEvent
@@ -86,40 +83,31 @@ namespace Autodesk.Revit.UI
 
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
 
-        public ExternalEventRequest Raise()
-        {
-            if (UIApplication.Current == null)
-                return ExternalEventRequest.Denied;
-            _handler.Execute(UIApplication.Current);
-            return ExternalEventRequest.Accepted;
-        }
+        public void Raise() => _handler.Execute(UIApplication.Current);
     }
 
-    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation, TaskDialogIconShield }
-
-    public enum TaskDialogResult { None, Ok, Cancel, Retry, Yes, No, Close }
+    public enum TaskDialogIcon { TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation }
 
     /// <summary> Prints the dialog's texts to the console instead of showing it. </summary>
     public class TaskDialog
     {
         public TaskDialog(string title) { Title = title; }
 
-        public string Title { get; set; }
+        public string Title { get; }
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
         public string ExpandedContent { get; set; }
         public TaskDialogIcon MainIcon { get; set; }
 
-        public static TaskDialogResult Show(string title, string mainInstruction) =>
+        public static void Show(string title, string mainInstruction) =>
             new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
 
-        public TaskDialogResult Show()
+        public void Show()
         {
             Console.WriteLine($"[TaskDialog] {Title} ({MainIcon})");
             foreach (string text in new[] { MainInstruction, MainContent, ExpandedContent })
                 if (!string.IsNullOrEmpty(text))
                     Console.WriteLine(text);
-            return TaskDialogResult.Close;
         }
     }
 }
