@@ -53,7 +53,7 @@ internal class LogService : ILogService
         }
     }
 
-    private string MakeStackTraceRelative(Exception? ex)
+    internal static string MakeStackTraceRelative(Exception? ex)
     {
         if (ex == null)
             return string.Empty;
