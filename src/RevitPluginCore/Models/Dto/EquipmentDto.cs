@@ -67,15 +67,7 @@ namespace RevitPluginCore.Models.Dto
             IfcTypeName = source.IfcTypeName;
             ImageId = source.ImageId;
 
-            try
-            {
-                LoadImage(imageCacheService, logService);
-            }
-            catch (Exception ex)
-            {
-                // Без WPF (например, в тестах) изображение не загрузить; оборудование остаётся без него.
-                logService.LogWarning(ex, $"Не удалось загрузить изображение {ImageId}");
-            }
+            LoadImage(imageCacheService, logService);
         }
 
         private async void LoadImage(IImageCacheService imageCacheService, ILogService logService)
