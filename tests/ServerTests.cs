@@ -153,8 +153,8 @@ namespace Tests
             Assert.True(File.Exists(mapper.GetSettingsFilePath()));
             Assert.Equal(Guid.Parse("5f0c1a04-3b7e-4c1d-9a2e-000000000004"), mapper.GetMap("Диаметр присоединения").SourceParameterFopGuid);
         }
-        /// <summary>Job 10 from the external event on: a build from a parsed mark and a build without families.</summary>
-        private async Task<(ResultsOfLoading Result, Application App, Document Project, string UserFop)> LoadThroughExternalEvent(bool useMapping)
+        /// <summary>Job 10 from the external event on, once per mark: a build from the parsed mark and a build without families.</summary>
+        private async Task<(ResultsOfLoading Result, Application App, Document Project, string UserFop)> LoadThroughExternalEvent(bool useMapping, params string[] marks)
         {
             string userFop = Path.Combine(_config.ClientBaseFolder, "user-fop.txt");
             Directory.CreateDirectory(_config.ClientBaseFolder);
@@ -175,21 +175,23 @@ namespace Tests
             mapper.SetIsUseMapping(useMapping);
             mapper.UpdateMapping(Guid.Parse("5f0c1a01-3b7e-4c1d-9a2e-000000000001"), Guid.Parse("0d6f37a0-1111-4a4b-8c8c-000000000001"));
 
-            // As BaseEquipmentSymbolsViewModel.OnMarkParsing makes the build from the server's answer (the model's one family fits).
-            var parsed = await _http.MarkParsing(new MarkParsingRequest { EquipmentId = 101, Mark = "ВР 300-45-400-L500" });
-            var build = new CompleteSymbolBuild
-            {
-                EquipmentId = 101, Mark = parsed.OriginalMark, Symbol = parsed.SelectedSymbol, EngineOrDrive = parsed.SelectedEngine,
-                Parameters = parsed.EquipmentParameters.Select(a => new ResolvedParameter(a))
-                    .Concat(parsed.EngineParameters.Select(a => new ResolvedParameter(a) { IsEngineOwner = true })).ToList(),
-                Families = await _http.GetFamiliesByEquipmentIdAsync(101),
-            };
-            var withoutFamily = new CompleteSymbolBuild { EquipmentId = 101, Mark = "ВК 125", Parameters = new() };
-
             var handler = new LoadSymbolsEventHandler(new RevitDataLoadingService(uiApp, _http, mapper, new DialogService(_config), _log, watcher));
             ResultsOfLoading result = null;
-            handler.Configure(101, new List<CompleteSymbolBuild> { build, withoutFamily }, r => result = r, ex => throw ex);
-            ExternalEvent.Create(handler).Raise();
+            foreach (string mark in marks)
+            {
+                // As BaseEquipmentSymbolsViewModel.OnMarkParsing makes the build from the server's answer (the model's one family fits).
+                var parsed = await _http.MarkParsing(new MarkParsingRequest { EquipmentId = 101, Mark = mark });
+                var build = new CompleteSymbolBuild
+                {
+                    EquipmentId = 101, Mark = parsed.OriginalMark, Symbol = parsed.SelectedSymbol, EngineOrDrive = parsed.SelectedEngine,
+                    Parameters = parsed.EquipmentParameters.Select(a => new ResolvedParameter(a))
+                        .Concat(parsed.EngineParameters.Select(a => new ResolvedParameter(a) { IsEngineOwner = true })).ToList(),
+                    Families = await _http.GetFamiliesByEquipmentIdAsync(101),
+                };
+                var withoutFamily = new CompleteSymbolBuild { EquipmentId = 101, Mark = "ВК 125", Parameters = new() };
+                handler.Configure(101, new List<CompleteSymbolBuild> { build, withoutFamily }, r => result = r, ex => throw ex);
+                ExternalEvent.Create(handler).Raise();
+            }
             return (result, app, project, userFop);
         }
 
@@ -198,15 +200,17 @@ namespace Tests
         [Fact]
         public async Task LoadFamily_FromExternalEvent_TypeWithParametersInProject()
         {
-            var (result, app, project, userFop) = await LoadThroughExternalEvent(useMapping: false);
+            var (result, app, project, userFop) = await LoadThroughExternalEvent(false, "ВР 300-45-315-L750", "ВР 300-45-400-L500");
 
             Assert.True(result.Results[503].IsLoaded);
             Assert.False(result.Results[-1].IsLoaded);
             Assert.Equal("Проект", result.ProjectInfo.DocumentTitle);
             Assert.Equal(userFop, app.SharedParametersFilename);
 
-            var type = LoadedType(project);
-            Assert.Equal(("ВР 300-45", "ВР 300-45-400-L500"), (type.Family.Name, type.Name));
+            var types = new FilteredElementCollector(project).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>().ToList();
+            Assert.Equal(new[] { "ВР 300-45-315-L750", "ВР 300-45-400-L500" }, types.Select(t => t.Name));   // the first size stays
+            var type = types[1];
+            Assert.Equal("ВР 300-45", type.Family.Name);
             Assert.Equal("400", type.LookupParameter("ADSK_Типоразмер").AsString());                     // shared, by FOP GUID
             Assert.Equal(400 / 304.8, type.LookupParameter("ADSK_Диаметр присоединения").AsDouble(), 9); // mm to feet
             Assert.Equal(500 / 304.8, type.LookupParameter("SYM_Длина вставки").AsDouble(), 9);          // the family's own
@@ -218,7 +222,7 @@ namespace Tests
         [Fact]
         public async Task LoadFamily_InMappingMode_KeepsUserFopAndMapsParameters()
         {
-            var (result, app, project, userFop) = await LoadThroughExternalEvent(useMapping: true);
+            var (result, app, project, userFop) = await LoadThroughExternalEvent(true, "ВР 300-45-400-L500");
 
             Assert.True(result.Results[503].IsLoaded);
             Assert.Equal(userFop, app.SharedParametersFilename);

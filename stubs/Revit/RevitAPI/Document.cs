@@ -153,8 +153,9 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>
-        /// Loads a saved family file: the family and one FamilySymbol per type with the type parameters' values. A family
-        /// of the same name is replaced, values included, when the options allow it.
+        /// Loads a saved family file: the family and one FamilySymbol per type with the type parameters' values. When a family
+        /// of the same name is there and the options allow the load, it stays with its other types: a type of the same name
+        /// as one in the file is replaced by the file's type, values included, and a type only in the file is added.
         /// </summary>
         public bool LoadFamily(string filename, IFamilyLoadOptions familyLoadOptions, out Family family)
         {
@@ -165,9 +166,9 @@ namespace Autodesk.Revit.DB
             var old = Elements.OfType<Family>().FirstOrDefault(f => f.Name == name);
             if (old != null && !familyLoadOptions.OnFamilyFound(false, out _))
                 return false;
-            Elements.RemoveAll(e => e == old || e is FamilySymbol s && s.Family == old);
+            Elements.RemoveAll(e => e is FamilySymbol s && s.Family == old && file.Types.Any(t => t.Name == s.Name));
 
-            family = Add(new Family { Name = name });
+            family = old ?? Add(new Family { Name = name });
             foreach (var type in file.Types)
             {
                 var symbol = Add(new FamilySymbol { Name = type.Name, Family = family });
