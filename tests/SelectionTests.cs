@@ -168,6 +168,24 @@ namespace Tests
         }
 
         [Fact]
+        public void EngineRuleGroupWithAFailingRuleLeavesTheChoiceAlone()
+        {
+            Select(10, 102);
+            Select(90, 901);
+            Select(80, 801);
+            F(30).UserInput = "5";
+            var rules = new List<EquipmentEngineOrDriveParametersRuleDto>
+            {
+                new() { RuleGroupId = 1, ConditionEquipmentOption = Opt(10, 102, "400"), ConditionEngineOption = Opt(80, 801, "5"), ResultEquipmentOption = Opt(90, 902, "Y") },
+                new() { RuleGroupId = 1, ConditionEquipmentOption = Opt(20, 202, "16"), ConditionEngineOption = Opt(80, 801, "5"), ResultEquipmentOption = Opt(40, 402, "B") },
+            };
+            var config = Configuration(_engine, rules);
+
+            Assert.Equal(new[] { 901 }, config.Where(p => p.ParameterId == 90).Select(p => p.OptionId));
+            Assert.Equal(901, F(90).SelectedOption.OptionId);
+        }
+
+        [Fact]
         public void DependentParameterIsVisibleOnlyForItsMainOption()
         {
             _filters.UpdateDependentParametersVisibility(_eq, _data.DependentEquipmentParameters);

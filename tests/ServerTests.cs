@@ -13,6 +13,7 @@ using RevitPluginCore.Infrastructure;
 using RevitPluginCore.Infrastructure.Managers;
 using RevitPluginCore.Models;
 using RevitPluginCore.Models.Common;
+using RevitPluginCore.Models.Dto;
 using RevitPluginCore.Models.Enums;
 using RevitPluginCore.Models.Requests;
 using RevitPluginCore.Services.Http;
@@ -208,12 +209,15 @@ namespace Tests
             Assert.Equal(userFop, app.SharedParametersFilename);
 
             var types = new FilteredElementCollector(project).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>().ToList();
-            Assert.Equal(new[] { "ВР 300-45-315-L750", "ВР 300-45-400-L500" }, types.Select(t => t.Name));   // the first size stays
+            // The first size stays; the family's own type of the second mark, named in another case, is the one configured.
+            Assert.Equal(new[] { "ВР 300-45-315-L750", "ВР 300-45-400-l500" }, types.Select(t => t.Name));
             var type = types[1];
             Assert.Equal("ВР 300-45", type.Family.Name);
             Assert.Equal("400", type.LookupParameter("ADSK_Типоразмер").AsString());                     // shared, by FOP GUID
             Assert.Equal(400 / 304.8, type.LookupParameter("ADSK_Диаметр присоединения").AsDouble(), 9); // mm to feet
-            Assert.Equal(500 / 304.8, type.LookupParameter("SYM_Длина вставки").AsDouble(), 9);          // the family's own
+            Assert.Equal(500 / 304.8, type.LookupParameter("SYM_Длина вставки").AsDouble(), 9);          // the family's own, made non-shared
+            Assert.Equal(85, type.LookupParameter("Масса").AsDouble(), 9);                              // the family's own, no classifier
+            Assert.Equal(1, type.LookupParameter("SYM_Обратный клапан").AsInteger());                   // Yes/No given as true
             Assert.Equal(3000, type.LookupParameter("SYM_Частота вращения").AsInteger());                // by spec and group
             var temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp");
             Assert.Empty(Directory.GetFiles(temp, "ВР 300-45*"));
@@ -229,6 +233,18 @@ namespace Tests
             var type = LoadedType(project);
             Assert.Equal("400", type.LookupParameter("Мой_Типоразмер").AsString());
             Assert.Null(type.LookupParameter("ADSK_Типоразмер"));
+        }
+
+        [Fact]
+        public void SymbolGroups_ThatResolveToOneFile_ShareIt()
+        {
+            var alone = new CompleteSymbolBuild { Mark = "ВР 300-45-315-L750", Families = new() { new FamilyDto { FileId = 503 } } };
+            var picked = new CompleteSymbolBuild { Mark = "ВР 300-45-400-L500", Families = new() { new FamilyDto { FileId = 503 }, new FamilyDto { FileId = 501 } } };
+
+            var groups = new RevitDataLoadingService(null, null, null, null, null, null)
+                .GetSymbolsGroupedBySelectedFamily(new() { alone, picked }, (families, symbols) => families[0]);
+
+            Assert.Equal(new[] { alone, picked }, Assert.Single(groups).Value.Symbols);
         }
     }
 }

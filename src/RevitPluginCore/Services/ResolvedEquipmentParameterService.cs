@@ -352,11 +352,15 @@ namespace RevitPluginCore.Services
             }
 
             // A rule group applies only when every rule in it has both its equipment condition
-            // option and its engine condition option present in the target list. One failing rule
-            // discards the whole group's added parameters, even those from earlier rules in the
-            // group.
+            // option and its engine condition option present in the target list. The group is
+            // checked whole first, so one failing rule leaves the user's choices and the filters
+            // as they are and adds nothing.
             foreach (var ruleGroup in rules.GroupBy(a => a.RuleGroupId))
             {
+                if (!ruleGroup.All(rule => targetList.Any(a => a.OptionId == rule.ConditionEquipmentOption.OptionId)
+                                           && targetList.Any(a => a.OptionId == rule.ConditionEngineOption.OptionId)))
+                    continue;
+
                 bool isAnyRule = false;
                 List<ResolvedParameter> addedParameters = new List<ResolvedParameter>();
                 foreach (var rule in ruleGroup)

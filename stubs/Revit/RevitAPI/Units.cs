@@ -25,7 +25,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>
-    /// Specs (data types). The catalogue names them by property path: "Length", "String.Text", "Int.Integer".
+    /// Specs (data types). The catalogue names them by property path: "Length", "String.Text", "Int.Integer", "Boolean.YesNo".
     /// </summary>
     public static class SpecTypeId
     {
@@ -43,6 +43,11 @@ namespace Autodesk.Revit.DB
             public static ForgeTypeId Integer => new("autodesk.spec:spec.int64-2.0.0");
         }
 
+        public static class Boolean
+        {
+            public static ForgeTypeId YesNo => new("autodesk.spec:spec.bool-1.0.0");
+        }
+
         /// <summary> Every spec above by its version-free id. </summary>
         private static readonly Dictionary<string, ForgeTypeId> All = new[] { typeof(SpecTypeId) }
             .Concat(typeof(SpecTypeId).GetNestedTypes())
@@ -54,7 +59,7 @@ namespace Autodesk.Revit.DB
 
         internal static StorageType StorageOf(ForgeTypeId spec) =>
             spec.Key == String.Text.Key ? StorageType.String
-            : spec.Key == Int.Integer.Key ? StorageType.Integer
+            : spec.Key == Int.Integer.Key || spec.Key == Boolean.YesNo.Key ? StorageType.Integer
             : StorageType.Double;
     }
 

@@ -1,5 +1,6 @@
 using RevitPluginCore.Models.Dto;
 using System.Data.Common;
+using System.Globalization;
 using System.Text.Json.Serialization;
 
 namespace RevitPluginCore.Models.Requests
@@ -49,7 +50,7 @@ namespace RevitPluginCore.Models.Requests
                 int i => i,
                 long l => l,
                 float f => f,
-                string s when double.TryParse(s, out var result) => result,
+                string s when double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var result) => result,
                 _ => null
             };
         }

@@ -169,10 +169,13 @@ namespace RevitPluginCore.Services.Revit
                         continue;
                 }
 
-                // Two groups that resolve to the same file are merged here by key, and the later
-                // group replaces the symbols of the earlier one.
-                groupedSymbols[selectedFamily.FileId] =
-                    new FamilySymbolGroup(selectedFamily.FileId, selectedFamily.FileName, symbols);
+                // Two groups that resolve to the same file are merged here by key: the later
+                // group's symbols join those of the earlier one.
+                if (groupedSymbols.TryGetValue(selectedFamily.FileId, out var sameFileGroup))
+                    sameFileGroup.Symbols.AddRange(symbols);
+                else
+                    groupedSymbols[selectedFamily.FileId] =
+                        new FamilySymbolGroup(selectedFamily.FileId, selectedFamily.FileName, symbols);
             }
 
             return groupedSymbols;
@@ -319,15 +322,17 @@ namespace RevitPluginCore.Services.Revit
                                     txLoad.Start();
                                     bool success = _projectDocument.LoadFamily(tempFilePath, loadOptions, out Family loadedFamily);
                                     _projectDocument.Regenerate();
+                                    // An error posted during the commit rolls the load back, so
+                                    // the family then counts as not loaded.
+                                    success &= txLoad.Commit(GetFailureHandlingOptions(txLoad)) == TransactionStatus.Committed;
 
-                                    // Failures collected during this project transaction are
+                                    // Failures collected up to and during this project commit are
                                     // copied into the result before they are cleared, so each
                                     // family reports only its own failures.
                                     hasOneSuccessLoad[familyId] = new FamilyLoadResult(success,
                                         failuresPreprocessor.CollectedFailures.ToDictionary());
 
                                     failuresPreprocessor.CollectedFailures.Clear();
-                                    txLoad.Commit(GetFailureHandlingOptions(txLoad));
                                 }
                             }
                         }
@@ -478,9 +483,9 @@ namespace RevitPluginCore.Services.Revit
             var types = familyManager.Types.Cast<FamilyType>().ToList();
 
             // Every type not in the requested marks is deleted, but a type whose name is empty or
-            // whitespace is kept.
+            // whitespace is kept. Marks match ignoring case, as CreateNewFamilySymbol reuses types.
             var typesForDelete = types
-                .Where(type => !currentMarks.Contains(type.Name) &&
+                .Where(type => !currentMarks.Contains(type.Name, StringComparer.OrdinalIgnoreCase) &&
                         !string.IsNullOrEmpty(new string([.. type.Name.Where(c => !char.IsWhiteSpace(c))])));
 
             foreach (FamilyType type in typesForDelete)
@@ -665,8 +670,8 @@ namespace RevitPluginCore.Services.Revit
                         string parameterName = !string.IsNullOrEmpty(parameter.Classificator)
                             ? parameter.Classificator + "_" + parameter.ParameterName
                             : parameter.ParameterName;
-                        // The classifier prefix is added only when UseClassificator is set, even
-                        // though ParameterWorkUp always looks up the prefixed name.
+                        // The classifier prefix is added only when UseClassificator is set;
+                        // ParameterWorkUp looks up the same name.
                         string paramName = parameter.UseClassificator ? parameterName : parameter.ParameterName;
 
                         // A group the user cannot assign is replaced by the General group, so the
@@ -716,9 +721,11 @@ namespace RevitPluginCore.Services.Revit
 
                 var famManager = doc.FamilyManager;
 
-                // With an empty Classificator this name starts with "_", so the lookup matches
-                // only names that carry that leading underscore.
-                var fullName = $"{parameter.Classificator}_{parameter.ParameterName}";
+                // The name CreateNonSharedParameter gives: prefixed by the classifier only when
+                // UseClassificator is set and a classifier is present.
+                var fullName = parameter.UseClassificator && !string.IsNullOrEmpty(parameter.Classificator)
+                    ? $"{parameter.Classificator}_{parameter.ParameterName}"
+                    : parameter.ParameterName;
 
                 var mapping = _fopMapperService.GetMap(parameter.ParameterName);
 
@@ -832,16 +839,14 @@ namespace RevitPluginCore.Services.Revit
                     }
                     else
                     {
-                        // This adds a non-shared parameter whose name is then passed to
-                        // ReplaceParameter; a name that already exists makes the create return
-                        // null, and then null is returned.
-                        var newParam = CreateNonSharedParameter(doc, parameter);
-                        if (newParam != null)
-                        {
-                            _logger.LogInfo($"SyncParameter \"{existingParam.Definition.Name}\" => \"{newParam.Definition.Name}\"");
-                            return famManager.ReplaceParameter(
-                                existingParam, newParam.Definition.Name, paramGroup, existingParam.IsInstance);
-                        }
+                        // ReplaceParameter itself makes the non-shared parameter, under the name
+                        // CreateNonSharedParameter would give it.
+                        var newName = parameter.UseClassificator && !string.IsNullOrEmpty(parameter.Classificator)
+                            ? parameter.Classificator + "_" + parameter.ParameterName
+                            : parameter.ParameterName;
+                        _logger.LogInfo($"SyncParameter \"{existingParam.Definition.Name}\" => \"{newName}\"");
+                        return famManager.ReplaceParameter(
+                            existingParam, newName, paramGroup, existingParam.IsInstance);
                     }
                     return null;
                 }
@@ -903,7 +908,8 @@ namespace RevitPluginCore.Services.Revit
                 try
                 {
                     // The storage type is matched by its lowercased enum name; "bool" and "yesno"
-                    // are not StorageType names, so those cases never match.
+                    // are not StorageType names, so those cases never match and Yes/No values go
+                    // through "integer".
                     switch (storageType.ToString().ToLowerInvariant())
                     {
                         case "string":
@@ -926,8 +932,12 @@ namespace RevitPluginCore.Services.Revit
                             break;
 
                         case "integer":
-                            if (int.TryParse(parameter.OptionName, out int intVal))
+                            // Yes/No parameters store integers too, so true/false is written as 1/0.
+                            string intText = parameter.IsUserEntering ? parameter.UserInputRaw : parameter.OptionName;
+                            if (int.TryParse(intText, out int intVal))
                                 famMan.Set(famParam, intVal);
+                            else if (bool.TryParse(intText, out bool yesNo))
+                                famMan.Set(famParam, yesNo ? 1 : 0);
                             break;
 
                         case "bool":
