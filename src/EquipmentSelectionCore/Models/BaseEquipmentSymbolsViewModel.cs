@@ -274,9 +274,9 @@ namespace EquipmentSelectionCore.Models
                 .Select(a => a.Parameter.ParameterId)
                 .ToList();
 
-            // The grouped views are created once, over the current collection instances. Later
-            // calls only refresh them.
-            if (GroupedFilterParameters == null)
+            // The grouped views are created over the current collection instances and only
+            // refreshed later; the filter view is created again once AllFilters has been replaced.
+            if (GroupedFilterParameters?.SourceCollection != AllFilters)
             {
                 var defaultView = CollectionViewSource.GetDefaultView(AllFilters);
                 GroupedFilterParameters = defaultView as ListCollectionView;
@@ -388,9 +388,8 @@ namespace EquipmentSelectionCore.Models
             // inside it may change filters that a later pass will pick up.
             RecalculateOptionAvailability(compatibleSymbolIds, compatibleEngineIds);
 
-            // AllFilters is replaced with a new collection rather than changed in place.
-            // GroupedFilterParameters was built over the earlier instance, so it does not follow
-            // this replacement.
+            // AllFilters is replaced with a new collection rather than changed in place, with the
+            // same filters; SetDataOfFilters builds GroupedFilterParameters over the new instance.
             AllFilters = new ObservableCollection<FilterParameter>(FilterEngineParameters.Concat(FilterEquipmentParameters));
 
             FilterEquipmentParameters = _filterService.UpdateDependentParametersVisibility(FilterEquipmentParameters, _equipmentData.DependentEquipmentParameters);
