@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
@@ -84,10 +83,12 @@ namespace Tests
         public void Carousel_WrapsAroundAndShowsArrowsOnlyWhenListIsLonger()
         {
             var page = NewSymbolsPage();
-            page.EquipmentList = new ObservableCollection<EquipmentDto>(
-                Enumerable.Range(1, 5).Select(i => new EquipmentDto { Id = i }));
             var raised = new List<string>();
             page.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            page.Equipment = new EquipmentDto { Id = 1 };   // the first model is already shown, so nothing loads
+            page.ReceiveData(Enumerable.Range(1, 5).Select(i => new EquipmentDto { Id = i }).ToList());
+            Assert.Contains(nameof(page.EquipmentList), raised);
+            raised.Clear();
 
             Assert.True(page.ShowNavigation);
             page.ScrollLeftCommand.Execute(null);

@@ -27,7 +27,7 @@ namespace EquipmentSelection.Symerel.ExternalCommon
         public static ILogger Logger { get; private set; }
 
         [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern bool SetProcessDpiAwarenessContext(int dpiFlag);
+        private static extern bool SetProcessDpiAwarenessContext(IntPtr dpiFlag);
 
         [System.Runtime.InteropServices.DllImport("shcore.dll")]
         private static extern int SetProcessDpiAwareness(int value);
@@ -49,7 +49,7 @@ namespace EquipmentSelection.Symerel.ExternalCommon
             {
                 // Throws EntryPointNotFoundException on Windows versions without this API, which
                 // the catch only logs so startup continues.
-                if (!SetProcessDpiAwarenessContext(DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2))
+                if (!SetProcessDpiAwarenessContext(new IntPtr(DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2)))
                 {
                     SetProcessDpiAwareness(PROCESS_PER_MONITOR_DPI_AWARE);
                 }
@@ -62,7 +62,7 @@ namespace EquipmentSelection.Symerel.ExternalCommon
             string assemblyLocation = Path.GetDirectoryName(
                 System.Reflection.Assembly.GetExecutingAssembly().Location);
             // Scans subfolders too, so every bundled library beside the add-in is loaded up front
-            // by simple name.
+            // from its own path.
             string[] dllFiles = Directory.GetFiles(assemblyLocation, "*.dll", SearchOption.AllDirectories);
 
             foreach (string dllPath in dllFiles)
@@ -77,7 +77,7 @@ namespace EquipmentSelection.Symerel.ExternalCommon
 
                     if (!alreadyLoaded)
                     {
-                        System.Reflection.Assembly.Load(assemblyName);
+                        System.Reflection.Assembly.LoadFrom(dllPath);
                     }
                 }
                 catch (Exception ex)

@@ -108,10 +108,11 @@ namespace EquipmentSelection.Symerel.Infrastructure
             if (context is EquipmentSymbolsPageViewModel vm)
             {
                 _cachedViewModel = vm;
-                // Assigning ViewModel re-enters OnViewModelChanged, which unsubscribes the cached
-                // instance and subscribes again, so the handler added below is a second
-                // subscription to the same view model.
+                // Assigning ViewModel re-enters OnViewModelChanged when it changes, which
+                // subscribes already; the handler is removed before it is added so the view model
+                // holds it once either way.
                 ViewModel = vm;
+                vm.PropertyChanged -= OnViewModelPropertyChanged;
                 vm.PropertyChanged += OnViewModelPropertyChanged;
                 UpdateScrollViewerWidth();
                 InvokeOnUiThread(ScrollToIndex, DispatcherPriority.Loaded);
@@ -204,9 +205,9 @@ namespace EquipmentSelection.Symerel.Infrastructure
             // the computed width would be tiny or negative.
             itemWidth = Math.Max(100, itemWidth);
 
-            // Offset is index times item width plus left padding; index 2 with width 196.7 and
-            // padding 10 gives about 403.3.
-            double targetOffset = _cachedViewModel.CurrentIndex * itemWidth;
+            // Offset is index times the slot (item width and its 10-unit gap) plus left padding;
+            // index 2 with width 196.7 and padding 10 gives about 423.3.
+            double targetOffset = _cachedViewModel.CurrentIndex * (itemWidth + 10);
             targetOffset += itemsControl.Padding.Left;
 
             _isScrolling = true;

@@ -87,9 +87,11 @@ namespace EquipmentSelection.Symerel.ViewModels
         {
             if (data is IEnumerable<EquipmentDto> equipmentList)
             {
-                // The collection is replaced rather than refilled, so ShowNavigation is raised
-                // explicitly below. Payloads that are not equipment lists are ignored.
+                // The collection is replaced rather than refilled, so EquipmentList and
+                // ShowNavigation are raised explicitly. Payloads that are not equipment lists are
+                // ignored.
                 EquipmentList = new ObservableCollection<EquipmentDto>(equipmentList);
+                OnPropertyChanged(nameof(EquipmentList));
 
                 if (EquipmentList.Any())
                 {
@@ -315,7 +317,7 @@ namespace EquipmentSelection.Symerel.ViewModels
                 if (result.IsLoaded)
                 {
                     // Blocks until the statistic request finishes, once per loaded family. A
-                    // failed request throws out of this method before the summary dialog is shown.
+                    // failed request is logged inside it, so the summary dialog still follows.
                     Task.Run(async () => await _httpProvider.IncreaseEquipmentDownloadStatistic(Equipment.Id, 1))
                         .GetAwaiter()
                         .GetResult();
