@@ -839,14 +839,13 @@ namespace RevitPluginCore.Services.Revit
                     }
                     else
                     {
-                        // ReplaceParameter itself makes the non-shared parameter, under the name
-                        // CreateNonSharedParameter would give it.
-                        var newName = parameter.UseClassificator && !string.IsNullOrEmpty(parameter.Classificator)
-                            ? parameter.Classificator + "_" + parameter.ParameterName
-                            : parameter.ParameterName;
-                        _logger.LogInfo($"SyncParameter \"{existingParam.Definition.Name}\" => \"{newName}\"");
+                        // ParameterWorkUp found the existing parameter under the name
+                        // CreateNonSharedParameter gives, so ReplaceParameter itself makes the
+                        // non-shared parameter under that same name.
+                        var name = existingParam.Definition.Name;
+                        _logger.LogInfo($"SyncParameter \"{name}\" => \"{name}\"");
                         return famManager.ReplaceParameter(
-                            existingParam, newName, paramGroup, existingParam.IsInstance);
+                            existingParam, name, paramGroup, existingParam.IsInstance);
                     }
                     return null;
                 }
