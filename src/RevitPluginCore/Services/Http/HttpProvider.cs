@@ -78,14 +78,14 @@ namespace RevitPluginCore.Services.Http
                 string previewToken = await PreviewTokenHelper.TryReadPreviewTokenAsync();
                 HttpResponseMessage response = null;
 
-                string tesUrl = $"/components/{componentId}/categories/{categoryId}/equipments-preview";
+                string testUrl = $"/components/{componentId}/categories/{categoryId}/equipments-preview";
                 string releaseUrl = $"/components/{componentId}/categories/{categoryId}/equipments";
 
                 if(!string.IsNullOrEmpty(previewToken))
                 {
                     _client.DefaultRequestHeaders.Add(AuthHeaderName, "Bearer " + previewToken);
 
-                    response = await GetAsync(tesUrl);
+                    response = await GetAsync(testUrl);
 
                     _client.DefaultRequestHeaders.Remove(AuthHeaderName);
                 }
@@ -140,10 +140,10 @@ namespace RevitPluginCore.Services.Http
                 if (response is null) return null;
                 var json = await response.Content.ReadAsStringAsync();
 
-                var options = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ComponentTypeDto>>(
+                var componentTypes = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ComponentTypeDto>>(
                    json, _settings);
 
-                return options;
+                return componentTypes;
             }
             catch (Exception ex)
             {
@@ -160,10 +160,10 @@ namespace RevitPluginCore.Services.Http
                 if (response is null) return null;
                 var json = await response.Content.ReadAsStringAsync();
 
-                var equipments = Newtonsoft.Json.JsonConvert.DeserializeObject<EquipmentDto>(
+                var equipment = Newtonsoft.Json.JsonConvert.DeserializeObject<EquipmentDto>(
                    json, _settings);
 
-                return equipments;
+                return equipment;
             }
             catch (Exception ex)
             {
@@ -180,10 +180,10 @@ namespace RevitPluginCore.Services.Http
                 if (response is null) return null;
                 var json = await response.Content.ReadAsStringAsync();
 
-                var symbols = Newtonsoft.Json.JsonConvert.DeserializeObject<IEnumerable<IfcParameterDto>>(
+                var ifcParameters = Newtonsoft.Json.JsonConvert.DeserializeObject<IEnumerable<IfcParameterDto>>(
                    json, _settings);
 
-                return symbols;
+                return ifcParameters;
             }
             catch (Exception ex)
             {
@@ -435,9 +435,9 @@ namespace RevitPluginCore.Services.Http
 
                 var json = await response.Content.ReadAsStringAsync();
 
-                var filterObject = Newtonsoft.Json.JsonConvert.DeserializeObject<int>(
+                var version = Newtonsoft.Json.JsonConvert.DeserializeObject<int>(
                     json, _settings);
-                return filterObject;
+                return version;
             }
             catch { return 0; }
         }
@@ -470,7 +470,7 @@ namespace RevitPluginCore.Services.Http
             catch (Exception ex)
             {
                 sw.Stop();
-                _logger.LogError(ex, $"GetFamilyFileAsync failed after {sw.ElapsedMilliseconds} ms, error: {ex.Message}");
+                _logger.LogError(ex, $"DownloadActualFopFile failed after {sw.ElapsedMilliseconds} ms, error: {ex.Message}");
             }
         }
         public async Task GetParametersMappingFile(string path)
@@ -641,7 +641,7 @@ namespace RevitPluginCore.Services.Http
 
                 if(string.IsNullOrEmpty(previewToken))
                 {
-                    var response = await PostAsync($"/increase-project-info", 
+                    await PostAsync($"/increase-project-info", 
                         new { equipmentId, count, projectInfo });
                 }
             }
@@ -658,7 +658,7 @@ namespace RevitPluginCore.Services.Http
 
                 if (string.IsNullOrEmpty(previewToken))
                 {
-                    var response = await PostAsync($"/increase-download-statistic",
+                    await PostAsync($"/increase-download-statistic",
                         new { equipmentId, count });
                 }
             }

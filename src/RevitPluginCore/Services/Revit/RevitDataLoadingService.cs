@@ -57,7 +57,7 @@ namespace RevitPluginCore.Services.Revit
             _equipmentId = equipmentId;
             _projectDocument = _projectWatcher.GetActiveOrSelectedDocument();
             _isUseMapping = _fopMapperService.GetIsUseMapping();
-            var hasOneSuccessLoad = new Dictionary<int, FamilyLoadResult>();
+            var loadResults = new Dictionary<int, FamilyLoadResult>();
             var application = _uiApplication.Application;
 
             ///Сохраняет текущее состояние
@@ -83,7 +83,7 @@ namespace RevitPluginCore.Services.Revit
                     _logger.LogWarning("FOP [current] => " + tempFileNameFOP);
                 }
 
-                hasOneSuccessLoad = SetSymbolsAsync(groupedSymbols, hasOneSuccessLoad, application.OpenSharedParameterFile());
+                loadResults = SetSymbols(groupedSymbols, loadResults, application.OpenSharedParameterFile());
             }
             finally
             {
@@ -103,13 +103,11 @@ namespace RevitPluginCore.Services.Revit
 
             // The key -1 flags that at least one requested symbol had no family and was left out
             // of the grouping; Add throws if a server family id is also -1.
-            if (symbolList.Any(a => a.Families == null)) hasOneSuccessLoad.Add(-1, new FamilyLoadResult(false, null));
+            if (symbolList.Any(a => a.Families == null)) loadResults.Add(-1, new FamilyLoadResult(false, null));
 
             ProjectInfoDto projectInfo = ProjectInfoReader.GetAllProjectInformation(_projectDocument);
 
-            var ресulstOfLoading = new ResultsOfLoading() { ProjectInfo = projectInfo, Results = hasOneSuccessLoad };
-
-            return ресulstOfLoading;
+            return new ResultsOfLoading() { ProjectInfo = projectInfo, Results = loadResults };
         }
 
         /// <summary> Groups all symbols by their family files </summary>
@@ -181,9 +179,9 @@ namespace RevitPluginCore.Services.Revit
             return groupedSymbols;
         }
 
-        private Dictionary<int, FamilyLoadResult> SetSymbolsAsync(
+        private Dictionary<int, FamilyLoadResult> SetSymbols(
             Dictionary<int, FamilySymbolGroup> groupedSymbols,
-            Dictionary<int, FamilyLoadResult> hasOneSuccessLoad,
+            Dictionary<int, FamilyLoadResult> loadResults,
             DefinitionFile definitionFile)
         {
             foreach (KeyValuePair<int, FamilySymbolGroup> keyValuePair in groupedSymbols)
@@ -198,7 +196,7 @@ namespace RevitPluginCore.Services.Revit
                     // The entry is recorded as failed first and overwritten only after a
                     // successful load, so any early exit through continue or catch leaves a
                     // failure result. Add throws if the same key is already present.
-                    hasOneSuccessLoad.Add(familyId, new FamilyLoadResult(false, null));
+                    loadResults.Add(familyId, new FamilyLoadResult(false, null));
 
                     // The download is run on a pool thread and blocked on so its continuations
                     // never try to resume on Revit's API thread, which is already blocked waiting
@@ -275,7 +273,7 @@ namespace RevitPluginCore.Services.Revit
                                                 // and no longer collide when added.
                                                 if ((duplicateNames.Contains(p.ParameterName) || duplicateGuids.Contains(p.FOPGuid)) && p.IsEngineOwner)
                                                 {
-                                                    return new ResolvedParameter((ParameterOptionDto)p)
+                                                    return new ResolvedParameter(p)
                                                     {
                                                         ParameterName = p.ParameterName + " э.д./и.м",
                                                         FOPGuid = null
@@ -288,7 +286,7 @@ namespace RevitPluginCore.Services.Revit
                                         _logger.LogInfo($"ParameterWorkUp started");
 
                                         var pending = new Queue<(ResolvedParameter, int)>(oldParameters.Select(p => (p, 0)));
-                                        StartParameterHadling(definitionFile, familyDoc, pending);
+                                        StartParameterHandling(definitionFile, familyDoc, pending);
 
                                         _logger.LogInfo($"ParameterWorkUp ended");
                                         _logger.LogInfo($"Symbol {symbol.Mark} configured");
@@ -329,7 +327,7 @@ namespace RevitPluginCore.Services.Revit
                                     // Failures collected up to and during this project commit are
                                     // copied into the result before they are cleared, so each
                                     // family reports only its own failures.
-                                    hasOneSuccessLoad[familyId] = new FamilyLoadResult(success,
+                                    loadResults[familyId] = new FamilyLoadResult(success,
                                         failuresPreprocessor.CollectedFailures.ToDictionary());
 
                                     failuresPreprocessor.CollectedFailures.Clear();
@@ -365,13 +363,13 @@ namespace RevitPluginCore.Services.Revit
                 }
             }
 
-            return hasOneSuccessLoad;
+            return loadResults;
         }
 
         /// <summary>
         /// Обработка "нерешенных" параметров (Для КЖ)
         /// </summary>
-        private void StartParameterHadling(DefinitionFile definitionFile, Document familyDoc,
+        private void StartParameterHandling(DefinitionFile definitionFile, Document familyDoc,
             Queue<(ResolvedParameter, int)> pending, bool syncValues = true)
         {
             // The retry limit is the initial queue length, so each parameter gets at most that
@@ -430,7 +428,7 @@ namespace RevitPluginCore.Services.Revit
                 var analogues = checkedParameters.Select(a => new ResolvedParameter(a) { IsEmpty = true });
                 var pending = new Queue<(ResolvedParameter, int)>(analogues.Select(p => (p, 0)));
 
-                StartParameterHadling(definitionFile, familyDoc, pending, syncValues: false);
+                StartParameterHandling(definitionFile, familyDoc, pending, syncValues: false);
 
                 return analogues;
             }
@@ -598,10 +596,9 @@ namespace RevitPluginCore.Services.Revit
 
                     if (!alreadyExists)
                     {
-                        FamilyParameter param = null;
                         // Lookup by GUID is tried before adding, so a shared parameter already
                         // present under a different name is reused.
-                        param = famManager.get_Parameter(guid) ?? famManager.AddParameter(externalDefinition, externalDefinition.ParameterGroup, parameter.IsInstance);
+                        FamilyParameter param = famManager.get_Parameter(guid) ?? famManager.AddParameter(externalDefinition, externalDefinition.ParameterGroup, parameter.IsInstance);
 
                         if (param != null)
                         {
@@ -948,13 +945,13 @@ namespace RevitPluginCore.Services.Revit
                         case "elementid":
                             string matName = parameter.IsUserEntering ? parameter.UserInputRaw : parameter.OptionName;
 
-                            var materialCollector = new FilteredElementCollector(doc)
+                            var materialElement = new FilteredElementCollector(doc)
                                 .OfClass(typeof(Material))
                                 .FirstOrDefault(m => m.Name.Equals(matName, StringComparison.OrdinalIgnoreCase));
 
                             // The Material is disposed when the block ends, after only its Id has
                             // been copied.
-                            using (var foundMaterial = materialCollector as Material)
+                            using (var foundMaterial = materialElement as Material)
                             {
                                 if (foundMaterial != null)
                                 {
@@ -989,7 +986,7 @@ namespace RevitPluginCore.Services.Revit
             // until they are cleared after a family load.
             failOpt = failOpt.SetDelayedMiniWarnings(true);
             failOpt = failOpt.SetClearAfterRollback(true);
-            failOpt = failOpt.SetFailuresPreprocessor((IFailuresPreprocessor)failuresPreprocessor);
+            failOpt = failOpt.SetFailuresPreprocessor(failuresPreprocessor);
             return failOpt;
         }
     }
