@@ -332,7 +332,7 @@ namespace EquipmentSelectionCore.Models
 
             int? selectedEngineId = compatibleEngineIds.Count == 1
                 ? compatibleEngineIds.FirstOrDefault()
-                : (int?)null;
+                : null;
 
             var engineCandidate = selectedEngineId.HasValue
                 ? _engineOrDrives.FirstOrDefault(a => a.Id == selectedEngineId.Value)
@@ -447,10 +447,8 @@ namespace EquipmentSelectionCore.Models
             List<ResolvedParameter> equipmentParameters = _resolvedService.GetResolvedEquipmentParameters(FilterEquipmentParameters);
             SymbolDto symbolCandidate = _compatibleService.GetSingleCompatibleSymbol(_allSymbols, FilterEquipmentParameters, FilterEngineParameters);
 
-            // isSymbolless is true when the equipment data does have symbols; the value is passed
-            // on as it stands.
-            bool isSymbolless = _equipmentData.Symbols?.Any() == true;
-            var rules = _filterService.HandlingEquipmentFilters(_equipmentData, FilterEquipmentParameters, equipmentParameters, compatibleSymbolIds, symbolCandidate, isSymbolless);
+            bool hasSymbols = _equipmentData.Symbols?.Any() == true;
+            var rules = _filterService.HandlingEquipmentFilters(_equipmentData, FilterEquipmentParameters, equipmentParameters, compatibleSymbolIds, symbolCandidate, hasSymbols);
             _filterService.HandlingEngineFilters(equipmentParameters, compatibleEngineIds, rules, _engineOrDrives, FilterEngineParameters);
             _filterService.CheckingUnselectedFiltersByConforming(_equipmentData, SelectedSymbol, AllFilters);
             _filterService.AutoSelecting(AllFilters, _skipAutoSelection);

@@ -19,7 +19,7 @@ namespace RevitPluginCore.Services
 
         public List<ResolvedParameter> GetResolvedEquipmentParameters(IEnumerable<FilterParameter> source)
         {
-            var linkedList = new List<ResolvedParameter>();
+            var resolvedParameters = new List<ResolvedParameter>();
 
             if (source != null)
             {
@@ -30,7 +30,7 @@ namespace RevitPluginCore.Services
                     // parameter.
                     if (item.SelectedOption != null && !item.IsUserEntering && item.SelectedOption.IsEnabled)
                     {
-                        var temp = new ResolvedParameter((ParameterOptionDto)item.SelectedOption)
+                        var resolved = new ResolvedParameter(item.SelectedOption)
                         {
                             IsUserEntering = item.IsUserEntering,
                             IsEmpty = item.IsEmpty,
@@ -42,12 +42,12 @@ namespace RevitPluginCore.Services
                         // The handler reads the callback field at event time, so a callback set
                         // later still takes effect. With no callback set, raising the event
                         // throws.
-                        temp.IsIncludedInDescriptionChanged += (p, o) => includedInDescriptionChanged.Invoke(p, o);
-                        linkedList.Add(temp);
+                        resolved.IsIncludedInDescriptionChanged += (p, o) => includedInDescriptionChanged.Invoke(p, o);
+                        resolvedParameters.Add(resolved);
                     }
                     else if (item.IsUserEntering && item.SelectedOption == null && !string.IsNullOrEmpty(item.UserInput))
                     {
-                        var temp = new ResolvedParameter(item.EquipmentSourceParameter)
+                        var resolved = new ResolvedParameter(item.EquipmentSourceParameter)
                         {
                             IsUserEntering = item.IsUserEntering,
                             IsEmpty = item.IsEmpty,
@@ -61,15 +61,15 @@ namespace RevitPluginCore.Services
                         // При необходимости пробуем распарсить в число, заранее + валидацию
                         if (!string.IsNullOrWhiteSpace(item.UserInput) && int.TryParse(item.UserInput, out var num))
                         {
-                            temp.UserInputNumeric = num;
+                            resolved.UserInputNumeric = num;
                         }
 
-                        temp.IsIncludedInDescriptionChanged += (p, o) => includedInDescriptionChanged.Invoke(p, o);
-                        linkedList.Add(temp);
+                        resolved.IsIncludedInDescriptionChanged += (p, o) => includedInDescriptionChanged.Invoke(p, o);
+                        resolvedParameters.Add(resolved);
                     }
                     else if (!item.IsUserEntering && item.IsEmpty && item.SelectedOption == null && !string.IsNullOrEmpty(item.UserInput))
                     {
-                        var temp = new ResolvedParameter(item.EquipmentSourceParameter)
+                        var resolved = new ResolvedParameter(item.EquipmentSourceParameter)
                         {
                             IsUserEntering = item.IsUserEntering,
                             IsEmpty = item.IsEmpty,
@@ -79,12 +79,12 @@ namespace RevitPluginCore.Services
                             OptionName = item.UserInput,
                         };
 
-                        temp.IsIncludedInDescriptionChanged += (p, o) => includedInDescriptionChanged.Invoke(p, o);
-                        linkedList.Add(temp);
+                        resolved.IsIncludedInDescriptionChanged += (p, o) => includedInDescriptionChanged.Invoke(p, o);
+                        resolvedParameters.Add(resolved);
                     }
                 }
             }
-            return linkedList;
+            return resolvedParameters;
         }
 
 
@@ -155,7 +155,7 @@ namespace RevitPluginCore.Services
 
                 // A parameter is skipped when any of its offered options is already selected,
                 // under any owner flag.
-                if (selectedDict.Any(kvp => kvp.Key.paramId == paramId && options.Any(a => a.OptionId == kvp.Key.optionId)))
+                if (selectedDict.Any(selected => selected.Key.paramId == paramId && options.Any(a => a.OptionId == selected.Key.optionId)))
                 {
                     continue;
                 }
@@ -188,7 +188,7 @@ namespace RevitPluginCore.Services
                 var paramId = kvp.Key;
                 var options = kvp.Value;
 
-                if (selectedDict.Any(kvp => kvp.Key.Item1 == paramId && options.Any(a => a.OptionId == kvp.Key.Item2)))
+                if (selectedDict.Any(selected => selected.Key.Item1 == paramId && options.Any(a => a.OptionId == selected.Key.Item2)))
                 {
                     continue;
                 }
@@ -313,7 +313,7 @@ namespace RevitPluginCore.Services
                 }
             }
 
-            // 2) Основная логика — параметры:
+            // Основная логика — параметры:
             foreach (var engOpt in engine.ParameterOptions)
             {
                 // Engine characteristics use owner true, so they never collide with an equal
@@ -345,9 +345,9 @@ namespace RevitPluginCore.Services
             // earlier motor choice never carry over to the current one.
             foreach (var filterParameter in filterEquipmentParameters)
             {
-                foreach (var filterOption in filterParameter.Options.Select(a => a.BlockedByEngineRules))
+                foreach (var blockedByEngineRules in filterParameter.Options.Select(a => a.BlockedByEngineRules))
                 {
-                    filterOption.Clear();
+                    blockedByEngineRules.Clear();
                 }
             }
 
