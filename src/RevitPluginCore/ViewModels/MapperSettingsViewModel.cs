@@ -32,7 +32,7 @@ namespace RevitPluginCore.ViewModels
             set 
             { 
                 _selectedMapping = value;
-                _selectedTargetGuid = value?.TargetFopParameterGuid ?? null;
+                _selectedTargetGuid = value?.TargetFopParameterGuid;
                 OnPropertyChanged(nameof(SelectedMapping));
                 OnPropertyChanged(nameof(SelectedTargetGuid));
                 ((RelayCommand)ApplyMappingCommand).RaiseCanExecuteChanged();
@@ -56,14 +56,14 @@ namespace RevitPluginCore.ViewModels
             Mappings.Clear();
             foreach (var mapping in mappings)
             {
-                var mmm = new ParameterMappingModel(revitParamsFromFile)
+                var mappingModel = new ParameterMappingModel(revitParamsFromFile)
                 {
                     SourceFopParameterGuid = mapping.SourceParameterFopGuid,
                     SourceParameterName = mapping.SourceParameterName,
                     SourceParameterClassificator = mapping.SourceParameterClassificator,
                     TargetFopParameterGuid = mapping.TargetFopParameterGuid
                 };
-                this.Mappings.Add(mmm);
+                this.Mappings.Add(mappingModel);
             }
             this.SaveCommand = new RelayCommand(obj => SaveSettings(obj), obj => true);
             // CanExecute follows SelectedMapping, which the setter above re-raises.
@@ -91,7 +91,7 @@ namespace RevitPluginCore.ViewModels
                 SourceParameterClassificator = m.SourceParameterClassificator,
                 TargetFopParameterGuid = m.TargetFopParameterGuid,
                 TargetFopParameterName = m.TargetFopParameterName
-            })?.ToList();
+            }).ToList();
             // Both steps always run; success is reported only if the in-memory update and the file
             // write both return true.
             bool updateMappings = _fopMapperService.UpdateMappings(mappingsToSave);

@@ -210,7 +210,7 @@ namespace EquipmentSelection.Symerel.ExternalCommon
                 var viewModel = provider.GetRequiredService<MainViewModel>();
                 var window = new MainWindow { DataContext = viewModel };
                 // Instance method access to Version is why ConfigureServices is not static.
-                window.VersionLable.Content = $"v{Version}";
+                window.VersionLabel.Content = $"v{Version}";
                 return window;
             });
 

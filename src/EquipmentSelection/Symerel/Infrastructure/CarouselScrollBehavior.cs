@@ -53,7 +53,7 @@ namespace EquipmentSelection.Symerel.Infrastructure
             AssociatedObject.DataContextChanged += OnDataContextChanged;
 
             TrySubscribeToViewModel(AssociatedObject.DataContext);
-            UpdateScrollViewerWidth();
+            EnableClipping();
         }
 
         protected override void OnDetaching()
@@ -71,7 +71,7 @@ namespace EquipmentSelection.Symerel.Infrastructure
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             TrySubscribeToViewModel(AssociatedObject.DataContext);
-            UpdateScrollViewerWidth();
+            EnableClipping();
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
@@ -97,7 +97,7 @@ namespace EquipmentSelection.Symerel.Infrastructure
                     // it never came through DataContext.
                     behavior._cachedViewModel = vm;
                     vm.PropertyChanged += behavior.OnViewModelPropertyChanged;
-                    behavior.UpdateScrollViewerWidth();
+                    behavior.EnableClipping();
                     behavior.InvokeOnUiThread(behavior.ScrollToIndex, DispatcherPriority.Loaded);
                 }
             }
@@ -114,7 +114,7 @@ namespace EquipmentSelection.Symerel.Infrastructure
                 ViewModel = vm;
                 vm.PropertyChanged -= OnViewModelPropertyChanged;
                 vm.PropertyChanged += OnViewModelPropertyChanged;
-                UpdateScrollViewerWidth();
+                EnableClipping();
                 InvokeOnUiThread(ScrollToIndex, DispatcherPriority.Loaded);
             }
         }
@@ -141,7 +141,7 @@ namespace EquipmentSelection.Symerel.Infrastructure
                 if (VisibleCount != _cachedViewModel.VisibleCount)
                     VisibleCount = _cachedViewModel.VisibleCount;
 
-                UpdateScrollViewerWidth();
+                EnableClipping();
                 UpdateCommands();
                 InvokeOnUiThread(ScrollToIndex, DispatcherPriority.Loaded);
             }
@@ -151,7 +151,7 @@ namespace EquipmentSelection.Symerel.Infrastructure
         {
             if (e.WidthChanged)
             {
-                UpdateScrollViewerWidth();
+                EnableClipping();
                 // At index 0 the offset is only the left padding, so a width change alone needs no
                 // rescroll there.
                 if (_cachedViewModel?.CurrentIndex > 0)
@@ -221,11 +221,10 @@ namespace EquipmentSelection.Symerel.Infrastructure
             }
         }
 
-        private void UpdateScrollViewerWidth()
+        private void EnableClipping()
         {
             if (AssociatedObject == null) return;
-            // Despite the name, this only turns on clipping so items scrolled out of view are not
-            // drawn beyond the viewer.
+            // Items scrolled out of view are not drawn beyond the viewer.
             AssociatedObject.ClipToBounds = true;
         }
 
@@ -242,7 +241,7 @@ namespace EquipmentSelection.Symerel.Infrastructure
         {
             if (d is CarouselScrollBehavior behavior)
             {
-                behavior.UpdateScrollViewerWidth();
+                behavior.EnableClipping();
                 behavior.UpdateCommands();
                 behavior.InvokeOnUiThread(behavior.ScrollToIndex, DispatcherPriority.Loaded);
             }

@@ -55,7 +55,7 @@ namespace EquipmentSelection.Symerel.ViewModels
             FilterMarkItems = [];
             ScrollLeftCommand = new RelayCommand(ScrollLeft);
             ScrollRightCommand = new RelayCommand(ScrollRight);
-            EquipmentSelectedCommand = new RelayCommand(new Action<object>(async (object equipment) => await OnEquipmentSelected(equipment)));
+            EquipmentSelectedCommand = new RelayCommand(async equipment => await OnEquipmentSelected(equipment));
         }
 
         private int _visibleCount = 3;
@@ -327,7 +327,7 @@ namespace EquipmentSelection.Symerel.ViewModels
             }
 
             // An empty result set is also reported as not found.
-            if (results.Any(a => a.Key == -1) == true || results.Count == 0)
+            if (results.Any(a => a.Key == -1) || results.Count == 0)
             {
                 string[] arg = [CompleteSymbolBuild.Mark];
                 messages.Add(LoadResultFormatter.FormatNotFoundResult(arg));

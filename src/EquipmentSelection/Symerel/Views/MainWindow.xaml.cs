@@ -66,9 +66,7 @@ namespace EquipmentSelection.Symerel.Views
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var newDc = e.NewValue;
-
-            if (newDc is MainViewModel mainVM)
+            if (e.NewValue is MainViewModel mainVM)
             {
                 // Back availability depends on the frame's journal, so the view model is notified
                 // after every navigation.

@@ -36,9 +36,8 @@ internal class DialogService : IDialogService
 
     public void ShowCompleteSymbolBuildDetails(CompleteSymbolBuild build)
     {
-        // The cast requires Parameters to implement IList; ListCollectionView needs it for
-        // grouping and custom sorting.
-        var cvs = new ListCollectionView((System.Collections.IList)build.Parameters);
+        // ListCollectionView takes the parameter list itself for grouping and custom sorting.
+        var cvs = new ListCollectionView(build.Parameters);
 
         cvs.GroupDescriptions.Add(new ClassificatorGroupDescription());
         cvs.CustomSort = new SortComparerByClassificator();

@@ -14,21 +14,21 @@ internal class NavigationService : INavigationService
 {
     private readonly IServiceProvider _serviceProvider;
     private readonly ILogService _logger;
-    private readonly Func<Type, object> _viewModelFactory;
+    private readonly Func<Type, object> _pageFactory;
     private ContentControl? _mainContentControl;
     private Frame? _frame;
 
     private readonly Stack<Type> _viewModelStack;
 
     public NavigationService(
-        Func<Type, object> viewModelFactory,
+        Func<Type, object> pageFactory,
         IServiceProvider serviceProvider
     )
     {
         _serviceProvider = serviceProvider;
         _logger = serviceProvider.GetRequiredService<ILogService>();
 
-        _viewModelFactory = viewModelFactory;
+        _pageFactory = pageFactory;
         _viewModelStack = new Stack<Type>();
     }
 
@@ -70,11 +70,11 @@ internal class NavigationService : INavigationService
     {
         // The factory returns the page for the view model type; the view model itself comes from
         // the container further down.
-        var viewModel = _viewModelFactory(typeof(TViewModel));
+        var view = _pageFactory(typeof(TViewModel));
 
         // While an error page is displayed, every navigation is silently ignored, and a factory
         // result that is not a FrameworkElement also navigates nowhere.
-        if (viewModel is FrameworkElement page && _frame!.Content is not ErrorPage && _frame.Content is not Views.Callemex.ErrorPage)
+        if (view is FrameworkElement page && _frame!.Content is not ErrorPage && _frame.Content is not Views.Callemex.ErrorPage)
         {
             var newViewModel = _serviceProvider.GetRequiredService<TViewModel>();
 

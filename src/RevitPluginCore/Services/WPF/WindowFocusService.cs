@@ -13,7 +13,7 @@ internal class WindowFocusService : IWindowFocusService
     private const int SW_SHOW = 5;
 
     private Window? _mainWindow;
-    private IntPtr _revitWindowHandle;
+    private IntPtr _mainWindowHandle;
 
 
     [DllImport("user32.dll")]
@@ -31,9 +31,8 @@ internal class WindowFocusService : IWindowFocusService
     public void RegisterMainWindow(Window window)
     {
         _mainWindow = window;
-        // This holds the add-in window's own handle, in spite of the name; it is zero if the
-        // window has not been shown yet.
-        _revitWindowHandle = new WindowInteropHelper(window).Handle;
+        // The add-in window's own handle; it is zero if the window has not been shown yet.
+        _mainWindowHandle = new WindowInteropHelper(window).Handle;
     }
 
     public void ActivateMainWindow()
@@ -59,7 +58,7 @@ internal class WindowFocusService : IWindowFocusService
         // The process main window is the host application's window; comparing it with the add-in
         // handle avoids reactivating the add-in itself.
         IntPtr revitHandle = Process.GetCurrentProcess().MainWindowHandle;
-        if (revitHandle != IntPtr.Zero && revitHandle != _revitWindowHandle)
+        if (revitHandle != IntPtr.Zero && revitHandle != _mainWindowHandle)
         {
             BringToFront(revitHandle);
         }
@@ -72,9 +71,9 @@ internal class WindowFocusService : IWindowFocusService
 
         // Focus goes to the host when the add-in is in front; from any other foreground window it
         // returns to the add-in.
-        if (currentForeground == _revitWindowHandle)
+        if (currentForeground == _mainWindowHandle)
         {
-            if (revitHandle != IntPtr.Zero && revitHandle != _revitWindowHandle)
+            if (revitHandle != IntPtr.Zero && revitHandle != _mainWindowHandle)
                 BringToFront(revitHandle);
         }
         else
